@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DUIapp;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Runs Form1 as Program.Main does, on a thread of its own, and drives it as a person would.
+/// HOME is a temporary folder (README's test command); My Pictures is set by NewPictures.
+/// </summary>
+class App : IDisposable
+{
+	internal const string Key = @"Software\Microsoft\Internet Explorer\MenuExt\Download Unique Image";
+	internal Form1 Form;
+	readonly Thread ui;
+	readonly List<string> titles = new List<string>();
+
+	internal static string NewFolder()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		Directory.CreateDirectory(folder);
+		return folder;
+	}
+
+	internal static string NewPictures()
+	{
+		string folder = NewFolder();
+		Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", folder);
+		return folder;
+	}
+
+	internal static void Picture(string path, int width, int height, Color color, ImageFormat format)
+	{
+		using (Bitmap image = new Bitmap(width, height))
+		{
+			using (Graphics g = Graphics.FromImage(image)) { g.Clear(color); }
+			image.Save(path, format);
+		}
+	}
+
+	internal static RegistryKey OpenKey() { return Registry.CurrentUser.OpenSubKey(Key); }
+
+	internal App()
+	{
+		// Form1's state is static: a start after an earlier close in this process begins afresh.
+		Form1.shutdown.Bool = false;
+		Form1.newImgFolder.Bool = true;
+		ManualResetEvent made = new ManualResetEvent(false);
+		ui = new Thread(() =>
+		{
+			Form = new Form1();
+			Form.TextChanged += (s, e) => { lock (titles) { titles.Add(Form.Text); } };
+			made.Set();
+			Application.Run(Form);
+		});
+		ui.SetApartmentState(ApartmentState.STA);
+		ui.Start();
+		made.WaitOne();
+		Answer("DUIapp", "OK");
+	}
+
+	internal T Ui<T>(Func<T> read) { return (T)Form.Invoke(read); }
+
+	internal T Control<T>(string name)
+	{
+		return (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+	}
+
+	internal string Text(string name) { return Ui(() => Control<Control>(name).Text); }
+
+	internal void SetText(string name, string text) { Ui(() => Control<Control>(name).Text = text); }
+
+	internal void Press(string button) { Form.BeginInvoke((Action)(() => Control<Button>(button).PerformClick())); }
+
+	internal static void WaitFor(Func<bool> done, string what)
+	{
+		for (int i = 0; i < 1000 && !done(); i++) { Thread.Sleep(20); }
+		Assert.True(done(), "timed out waiting for " + what);
+	}
+
+	internal void WaitTitle(string part)
+	{
+		WaitFor(() => { lock (titles) { return titles.Any(t => t.Contains(part)); } }, "title " + part);
+	}
+
+	internal void Indexed()
+	{
+		WaitTitle("update index completed");
+		lock (titles) { titles.Clear(); }
+	}
+
+	/// <summary>Presses a button of the dialog that has this caption, once it is open.</summary>
+	internal static void Answer(string caption, string button)
+	{
+		Form dialog = null;
+		WaitFor(() => (dialog = OpenForms().FirstOrDefault(f => f.Text == caption && f.Visible)) != null, caption);
+		Button b = null;
+		WaitFor(() => (b = dialog.Controls.OfType<Button>().FirstOrDefault(c => c.Text.Replace("&", "") == button)) != null, button);
+		dialog.BeginInvoke((Action)b.PerformClick);
+		WaitFor(() => !OpenForms().Contains(dialog), caption + " closing");
+	}
+
+	static Form[] OpenForms()
+	{
+		while (true)
+		{
+			try { return Application.OpenForms.Cast<Form>().ToArray(); }
+			catch (InvalidOperationException) { }
+		}
+	}
+
+	/// <summary>Queues an address as CookieWatcher.OnChanged does.</summary>
+	internal static void Pick(string uri)
+	{
+		Form1.watcher.quri.Enqueue(uri);
+		Form1.watcher.qHandle.Set();
+	}
+
+	internal void Close(bool disabled = false)
+	{
+		Form.BeginInvoke((Action)Form.Close);
+		if (disabled) { Answer("Extension Disabled", "OK"); }
+		Assert.True(ui.Join(20000), "window did not close");
+	}
+
+	public void Dispose()
+	{
+		if (ui.IsAlive) { Close(OpenKey() == null); }
+	}
+}
+
+/// <summary>Serves the files of a folder on 127.0.0.1, typed by their extension.</summary>
+class Server : IDisposable
+{
+	internal readonly string Folder = App.NewFolder();
+	internal readonly string Address;
+	readonly HttpListener listener = new HttpListener();
+
+	internal Server()
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		Address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+		probe.Stop();
+		listener.Prefixes.Add(Address);
+		listener.Start();
+		new Thread(Serve) { IsBackground = true }.Start();
+	}
+
+	void Serve()
+	{
+		try
+		{
+			while (true)
+			{
+				HttpListenerContext context = listener.GetContext();
+				string path = Path.Combine(Folder, context.Request.Url.AbsolutePath.TrimStart('/'));
+				if (File.Exists(path))
+				{
+					string ext = Path.GetExtension(path);
+					context.Response.ContentType = ext == ".png" || ext == ".bmp" ? "image/" + ext.Substring(1) : "text/plain";
+					byte[] body = File.ReadAllBytes(path);
+					context.Response.OutputStream.Write(body, 0, body.Length);
+				}
+				else { context.Response.StatusCode = 404; }
+				context.Response.Close();
+			}
+		}
+		catch (Exception) { }
+	}
+
+	public void Dispose() { listener.Close(); }
+}
