@@ -33,6 +33,13 @@ class App : IDisposable
 		return folder;
 	}
 
+	/// <summary>A first run: no registry key, and My Pictures in a new folder.</summary>
+	internal static string FirstRun()
+	{
+		Registry.CurrentUser.DeleteSubKeyTree(Key, false);
+		return NewPictures();
+	}
+
 	internal static string NewPictures()
 	{
 		string folder = NewFolder();
@@ -51,11 +58,14 @@ class App : IDisposable
 
 	internal static RegistryKey OpenKey() { return Registry.CurrentUser.OpenSubKey(Key); }
 
+	internal static bool Enabled() { using (RegistryKey key = OpenKey()) { return key != null; } }
+
 	internal App()
 	{
 		// Form1's state is static: a start after an earlier close in this process begins afresh.
 		Form1.shutdown.Bool = false;
 		Form1.newImgFolder.Bool = true;
+		typeof(Form1).GetField("numbersToReg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		ManualResetEvent made = new ManualResetEvent(false);
 		ui = new Thread(() =>
 		{
@@ -80,6 +90,15 @@ class App : IDisposable
 	internal string Text(string name) { return Ui(() => Control<Control>(name).Text); }
 
 	internal void SetText(string name, string text) { Ui(() => Control<Control>(name).Text = text); }
+
+	internal void Shows(string name) { WaitFor(() => Text("textBox2") == name, "lower box " + name); }
+
+	internal void Choose(string folder)
+	{
+		Ui(() => Control<FolderBrowserDialog>("folderBrowserDialog1").SelectedPath = folder);
+		Press("buttonChoose");
+		Answer("Browse For Folder", "OK");
+	}
 
 	internal void Press(string button) { Form.BeginInvoke((Action)(() => Control<Button>(button).PerformClick())); }
 
@@ -136,7 +155,7 @@ class App : IDisposable
 
 	public void Dispose()
 	{
-		if (ui.IsAlive) { Close(OpenKey() == null); }
+		if (ui.IsAlive) { Close(!Enabled()); }
 	}
 }
 

@@ -11,8 +11,7 @@ public class StartTest
 	[Fact]
 	public void FirstStartWritesTheExtensionAndIndexesMyPictures()
 	{
-		Registry.CurrentUser.DeleteSubKeyTree(App.Key, false);
-		string pictures = App.NewPictures();
+		string pictures = App.FirstRun();
 		App.Picture(Path.Combine(pictures, "red.png"), 300, 200, Color.Red, ImageFormat.Png);
 		App.Picture(Path.Combine(pictures, "blue.jpg"), 300, 200, Color.Blue, ImageFormat.Jpeg);
 		using (App app = new App())
