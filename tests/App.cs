@@ -65,19 +65,27 @@ class App : IDisposable
 		// Form1's state is static: a start after an earlier close in this process begins afresh.
 		Form1.shutdown.Bool = false;
 		Form1.newImgFolder.Bool = true;
+		Form1.dirtyFlag.Clear();
 		typeof(Form1).GetField("numbersToReg", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		ManualResetEvent made = new ManualResetEvent(false);
+		ManualResetEvent made = new ManualResetEvent(false), answered = new ManualResetEvent(false),
+			shown = new ManualResetEvent(false);
 		ui = new Thread(() =>
 		{
 			Form = new Form1();
 			Form.TextChanged += (s, e) => { lock (titles) { titles.Add(Form.Text); } };
+			Form.Shown += (s, e) => shown.Set();
 			made.Set();
+			// Mono's text drawing is not safe on two threads at once, so the window is shown
+			// after the watcher's message about the missing Cookies folder has been answered.
+			answered.WaitOne();
 			Application.Run(Form);
 		});
 		ui.SetApartmentState(ApartmentState.STA);
 		ui.Start();
 		made.WaitOne();
-		Answer("DUIapp", "OK");
+		Answer("DUIapp", DialogResult.OK);
+		answered.Set();
+		shown.WaitOne();
 	}
 
 	internal T Ui<T>(Func<T> read) { return (T)Form.Invoke(read); }
@@ -97,7 +105,7 @@ class App : IDisposable
 	{
 		Ui(() => Control<FolderBrowserDialog>("folderBrowserDialog1").SelectedPath = folder);
 		Press("buttonChoose");
-		Answer("Browse For Folder", "OK");
+		Answer("Browse For Folder", DialogResult.OK);
 	}
 
 	internal void Press(string button) { Form.BeginInvoke((Action)(() => Control<Button>(button).PerformClick())); }
@@ -119,15 +127,15 @@ class App : IDisposable
 		lock (titles) { titles.Clear(); }
 	}
 
-	/// <summary>Presses a button of the dialog that has this caption, once it is open.</summary>
-	internal static void Answer(string caption, string button)
+	/// <summary>Answers the dialog that has this caption, once it is open, as its button would.</summary>
+	internal static void Answer(string caption, DialogResult answer)
 	{
 		Form dialog = null;
 		WaitFor(() => (dialog = OpenForms().FirstOrDefault(f => f.Text == caption && f.Visible)) != null, caption);
-		Button b = null;
-		WaitFor(() => (b = dialog.Controls.OfType<Button>().FirstOrDefault(c => c.Text.Replace("&", "") == button)) != null, button);
-		dialog.BeginInvoke((Action)b.PerformClick);
+		dialog.Invoke((Action)(() => dialog.DialogResult = answer));
 		WaitFor(() => !OpenForms().Contains(dialog), caption + " closing");
+		// Gives the dialog's modal loop time to return, so that a later call is not nested in it.
+		Thread.Sleep(200);
 	}
 
 	static Form[] OpenForms()
@@ -146,16 +154,24 @@ class App : IDisposable
 		Form1.watcher.qHandle.Set();
 	}
 
+	/// <summary>Serves a new picture and has it picked, then waits for its name in the title.</summary>
+	internal void Download(Server server, string name, Color color)
+	{
+		Picture(Path.Combine(server.Folder, name), 300, 200, color, ImageFormat.Png);
+		Pick(server.Address + name);
+		WaitTitle("DUI: " + name);
+	}
+
 	internal void Close(bool disabled = false)
 	{
 		Form.BeginInvoke((Action)Form.Close);
-		if (disabled) { Answer("Extension Disabled", "OK"); }
+		if (disabled) { Answer("Extension Disabled", DialogResult.OK); }
 		Assert.True(ui.Join(20000), "window did not close");
 	}
 
 	public void Dispose()
 	{
-		if (ui.IsAlive) { Close(!Enabled()); }
+		if (ui.IsAlive && Form.IsHandleCreated) { Close(!Enabled()); }
 	}
 }
 

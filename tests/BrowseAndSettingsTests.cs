@@ -147,9 +147,7 @@ public class BrowseAndSettingsTests
 
 			// The consumer looks for a new folder at least every quarter of a second.
 			Thread.Sleep(300);
-			App.Picture(Path.Combine(server.Folder, "blue.png"), 300, 200, Color.Blue, ImageFormat.Png);
-			App.Pick(server.Address + "blue.png");
-			app.WaitTitle("blue.png");
+			app.Download(server, "blue.png", Color.Blue);
 			Assert.True(File.Exists(Path.Combine(chosen, "blue.png")));
 
 			// With the extension disabled, choosing a folder creates the key again.
