@@ -154,10 +154,9 @@ class App : IDisposable
 		Form1.watcher.qHandle.Set();
 	}
 
-	/// <summary>Serves a new picture and has it picked, then waits for its name in the title.</summary>
-	internal void Download(Server server, string name, Color color)
+	/// <summary>Has a served picture picked, then waits for its name in the title.</summary>
+	internal void Download(Server server, string name)
 	{
-		Picture(Path.Combine(server.Folder, name), 300, 200, color, ImageFormat.Png);
 		Pick(server.Address + name);
 		WaitTitle("DUI: " + name);
 	}
@@ -175,15 +174,19 @@ class App : IDisposable
 	}
 }
 
-/// <summary>Serves the files of a folder on 127.0.0.1, typed by their extension.</summary>
+/// <summary>
+/// Serves the files of a folder on 127.0.0.1, typed by their extension. Pictures are made before
+/// the window opens: Mono's drawing is not safe on two threads at once.
+/// </summary>
 class Server : IDisposable
 {
-	internal readonly string Folder = App.NewFolder();
+	internal readonly string Folder;
 	internal readonly string Address;
 	readonly HttpListener listener = new HttpListener();
 
-	internal Server()
+	internal Server(string folder)
 	{
+		Folder = folder;
 		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 		probe.Start();
 		Address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";

@@ -55,6 +55,9 @@ public class BrowseAndSettingsTests
 	{
 		string pictures = App.FirstRun();
 		App.Picture(Path.Combine(pictures, "known.png"), 300, 200, Color.Red, ImageFormat.Png);
+		string later = App.NewFolder();
+		App.Picture(Path.Combine(later, "narrow.png"), 350, 300, Color.Green, ImageFormat.Png);
+		App.Picture(Path.Combine(later, "low.png"), 500, 200, Color.Blue, ImageFormat.Png);
 		using (App app = new App())
 		{
 			app.Indexed();
@@ -65,8 +68,8 @@ public class BrowseAndSettingsTests
 				Assert.Equal("400", key.GetValue("Min Width"));
 				Assert.Equal("250", key.GetValue("Min Height"));
 			}
-			App.Picture(Path.Combine(pictures, "narrow.png"), 350, 300, Color.Green, ImageFormat.Png);
-			App.Picture(Path.Combine(pictures, "low.png"), 500, 200, Color.Blue, ImageFormat.Png);
+			File.Move(Path.Combine(later, "narrow.png"), Path.Combine(pictures, "narrow.png"));
+			File.Move(Path.Combine(later, "low.png"), Path.Combine(pictures, "low.png"));
 			app.Press("buttonRestart");
 			app.WaitTitle("Too small: narrow.png");
 			app.WaitTitle("Too small: low.png");
@@ -135,7 +138,9 @@ public class BrowseAndSettingsTests
 		App.FirstRun();
 		string chosen = App.NewFolder();
 		App.Picture(Path.Combine(chosen, "green.png"), 300, 200, Color.Green, ImageFormat.Png);
-		using (Server server = new Server())
+		string served = App.NewFolder();
+		App.Picture(Path.Combine(served, "blue.png"), 300, 200, Color.Blue, ImageFormat.Png);
+		using (Server server = new Server(served))
 		using (App app = new App())
 		{
 			app.Indexed();
@@ -147,7 +152,7 @@ public class BrowseAndSettingsTests
 
 			// The consumer looks for a new folder at least every quarter of a second.
 			Thread.Sleep(300);
-			app.Download(server, "blue.png", Color.Blue);
+			app.Download(server, "blue.png");
 			Assert.True(File.Exists(Path.Combine(chosen, "blue.png")));
 
 			// With the extension disabled, choosing a folder creates the key again.

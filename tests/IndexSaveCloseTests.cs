@@ -62,11 +62,13 @@ public class IndexSaveCloseTests
 	public void PickedImageIsSavedAndIndexed()
 	{
 		string pictures = App.FirstRun();
-		using (Server server = new Server())
+		string served = App.NewFolder();
+		App.Picture(Path.Combine(served, "red.png"), 300, 200, Color.Red, ImageFormat.Png);
+		using (Server server = new Server(served))
 		using (App app = new App())
 		{
 			app.Indexed();
-			app.Download(server, "red.png", Color.Red);
+			app.Download(server, "red.png");
 			Assert.True(File.Exists(Path.Combine(pictures, "red.png")));
 			Assert.Equal(new[] { "red.png" }, Form1.sortedFiles.Keys);
 		}
@@ -78,13 +80,14 @@ public class IndexSaveCloseTests
 		string pictures = App.FirstRun();
 		App.Picture(Path.Combine(pictures, "red.png"), 300, 200, Color.Red, ImageFormat.Png);
 		App.Picture(Path.Combine(pictures, "blue.png"), 300, 200, Color.Blue, ImageFormat.Png);
-		using (Server server = new Server())
+		string served = App.NewFolder();
+		App.Picture(Path.Combine(served, "copy.png"), 300, 200, Color.Red, ImageFormat.Png);
+		App.Picture(Path.Combine(served, "blue.png"), 300, 200, Color.Green, ImageFormat.Png);
+		File.WriteAllText(Path.Combine(served, "note.txt"), "not an image");
+		using (Server server = new Server(served))
 		using (App app = new App())
 		{
 			app.Indexed();
-			App.Picture(Path.Combine(server.Folder, "copy.png"), 300, 200, Color.Red, ImageFormat.Png);
-			App.Picture(Path.Combine(server.Folder, "blue.png"), 300, 200, Color.Green, ImageFormat.Png);
-			File.WriteAllText(Path.Combine(server.Folder, "note.txt"), "not an image");
 			App.Pick(server.Address + "copy.png");
 			App.Pick(server.Address + "blue.png");
 			app.WaitTitle("DUI: blue_");
@@ -102,11 +105,13 @@ public class IndexSaveCloseTests
 	public void CloseAsksWhileDisabledAndSavesTheChangedIndex()
 	{
 		string pictures = App.FirstRun();
-		using (Server server = new Server())
+		string served = App.NewFolder();
+		App.Picture(Path.Combine(served, "red.png"), 300, 200, Color.Red, ImageFormat.Png);
+		using (Server server = new Server(served))
 		using (App app = new App())
 		{
 			app.Indexed();
-			app.Download(server, "red.png", Color.Red);
+			app.Download(server, "red.png");
 			app.Press("buttonDisable");
 			App.WaitFor(() => !App.Enabled(), "key deleted");
 
