@@ -68,6 +68,7 @@ namespace DUIapp
 
 			// Keeps the thread and the watcher alive until EndWatcher is called.
 			endWatcher.Wait();
+			watcher.Dispose();
 
 		} /* MyThreadWork */
 

@@ -132,7 +132,7 @@ namespace DUIapp
             lock (dirtyFlag) { dirtyFlag[folder] = true; }
             // The ordinal is found before the entry is removed so that a nearby ordinal can be
             // shown in its place.
-            int ordinal = ordinalFiles.IndexOfValue(fi.ToLower());
+            int ordinal = sortedFiles[fi.ToLower()].Item1;
             Tuple<int, byte[]> pair = sortedFiles[fi.ToLower()];
             ordinalFiles.Remove(pair.Item1);
             digestFiles.Remove(pair.Item2);
@@ -403,9 +403,9 @@ namespace DUIapp
                     {
                         lock (dirtyFlag)
                         {
-                            // A previous run may have left this folder's index unsaved, so it is
-                            // written before the collections are cleared.
-                            if (dirtyFlag.ContainsKey(dlFolder) && dirtyFlag[dlFolder]) { saveIndex(dlFolder); }
+                            // A previous run or a download may have left an index unsaved, so each
+                            // changed one is written before the collections are cleared.
+                            foreach (string folder in new List<string>(dirtyFlag.Keys)) { saveIfDirty(folder); }
                             dirtyFlag[dlFolder] = false;
                             break;
                         }
@@ -490,7 +490,9 @@ namespace DUIapp
                         continue;
                     }
                 }
-                if (!AddIfImageContinue(dlFolder, fi.Name, ref ifc)) { saveIfDirty(dlFolder); break; }
+                // A corrupt, truncated or locked file is passed over like a file that is not an image.
+                try { if (!AddIfImageContinue(dlFolder, fi.Name, ref ifc)) { saveIfDirty(dlFolder); break; } }
+                catch (Exception) { }
                 lock (shutdown)
                 {
                     if (ordinalFiles.Count == 1 && textBox2.Text.Length == 0) { Disp.Invoke(new ActivateButtonsDelegate(ActivateButtons)); }

@@ -105,8 +105,9 @@ namespace DUIapp
 		{
 			// Timestamp suffix such as "_20240105093007"; two clashes within the same second give
 			// the same name.
-			return '_' + DateTime.Now.Year.ToString("D4") + DateTime.Now.Month.ToString("D2") + DateTime.Now.Day.ToString("D2")
-				+ DateTime.Now.Hour.ToString("D2") + DateTime.Now.Minute.ToString("D2") + DateTime.Now.Second.ToString("D2");
+			DateTime now = DateTime.Now;
+			return '_' + now.Year.ToString("D4") + now.Month.ToString("D2") + now.Day.ToString("D2")
+				+ now.Hour.ToString("D2") + now.Minute.ToString("D2") + now.Second.ToString("D2");
 		}
 
 		bool WriteNewImageToDisk(MemoryStream ms, string fn)
@@ -123,9 +124,10 @@ namespace DUIapp
 			else
 			{
 				string path = Path.Combine (imgFolder, fn);
-				FileStream fs = File.Create(path);
-				fs.Write(img, 0, img.Length);
-				fs.Close();
+				using (FileStream fs = File.Create(path))
+				{
+					fs.Write(img, 0, img.Length);
+				}
 				return true;
 			}
 		}
@@ -242,8 +244,6 @@ namespace DUIapp
 						if (Form1.dirtyFlag[folder])
 						{
 							Form1.saveIndex(folder);
-							// Only the first dirty folder found is saved.
-							break;
 						}
 					}
 					// Form is closed from this thread after the index is saved.

@@ -40,6 +40,7 @@ public class IndexSaveCloseTests
 		App.Picture(Path.Combine(pictures, "red.png"), 300, 200, Color.Red, ImageFormat.Png);
 		App.Picture(Path.Combine(pictures, "red.bmp"), 300, 200, Color.Red, ImageFormat.Bmp);
 		App.Picture(Path.Combine(pictures, "tiny.png"), 100, 100, Color.Blue, ImageFormat.Png);
+		File.WriteAllText(Path.Combine(pictures, "broken.png"), "not a picture");
 		using (App app = new App())
 		{
 			App.Answer("Duplicate image in file", DialogResult.Yes);
@@ -105,13 +106,20 @@ public class IndexSaveCloseTests
 	public void CloseAsksWhileDisabledAndSavesTheChangedIndex()
 	{
 		string pictures = App.FirstRun();
+		string chosen = App.NewFolder();
 		string served = App.NewFolder();
 		App.Picture(Path.Combine(served, "red.png"), 300, 200, Color.Red, ImageFormat.Png);
+		App.Picture(Path.Combine(served, "blue.png"), 300, 200, Color.Blue, ImageFormat.Png);
 		using (Server server = new Server(served))
 		using (App app = new App())
 		{
 			app.Indexed();
 			app.Download(server, "red.png");
+			// Each folder's changed index is saved, the one left behind as well.
+			app.Choose(chosen);
+			app.Indexed();
+			App.WaitFor(() => !Form1.newImgFolder.Bool, "new folder taken");
+			app.Download(server, "blue.png");
 			app.Press("buttonDisable");
 			App.WaitFor(() => !App.Enabled(), "key deleted");
 
@@ -121,5 +129,6 @@ public class IndexSaveCloseTests
 			app.Close(true);
 		}
 		Assert.Contains("red.png", Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(pictures, "zjqxkImgIdx.bin"))));
+		Assert.Contains("blue.png", Encoding.UTF8.GetString(File.ReadAllBytes(Path.Combine(chosen, "zjqxkImgIdx.bin"))));
 	}
 }
