@@ -83,9 +83,9 @@ namespace DUIapp
 				byte[] mytxt = File.ReadAllBytes(fqfn);
 				string txt = Encoding.ASCII.GetString(mytxt, 0, mytxt.Length);
 				// Only files starting with the marker line followed by an http address are used.
-				if (txt.StartsWith("zjqxkImageUri\nhttp"))
+				if (txt.StartsWith(Form1.imageCookieName + "\nhttp"))
 				{
-					int start = "zjqxkImageUri".Length + 1;
+					int start = Form1.imageCookieName.Length + 1;
 					// Address runs to the next newline; with none, len is -1 and Substring throws,
 					// which is swallowed below.
 					int len = txt.Substring(start).IndexOf("\n");

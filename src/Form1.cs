@@ -23,7 +23,7 @@ namespace DUIapp
         /// <summary>
         /// The script runs inside the browser page when the context entry is chosen: it stores the
         /// clicked image's src in a cookie that expires one minute later, with path=/. The cookie
-        /// name comes from infrequentCookieName, so renaming that constant changes both sides.
+        /// name comes from imageCookieName, which the watcher reads too, so both sides change with it.
         /// </summary>
         const string JSblob =
                 "<script language=\"JavaScript\">\n" +
@@ -32,11 +32,11 @@ namespace DUIapp
                 " var dt = new Date();\n" +
                 " dt.setMinutes(dt.getMinutes() + 1);\n" +
                 " var val = img.src + \"; expires=\" + dt.toUTCString() + \"; path=/\";\n" +
-                " document.cookie=\"" + infrequentCookieName + "=" + "\" + val;\n" +
+                " document.cookie=\"" + imageCookieName + "=" + "\" + val;\n" +
                 "</script>\n";
 
-        internal const string infrequentCookieName = "zjqxkImageUri";
-        internal const string uncommonFileName = "zjqxkImgIdx.bin";
+        internal const string imageCookieName = "zjqxkImageUri";
+        internal const string indexFileName = "zjqxkImgIdx.bin";
 
         static bool numbersToReg = false;
         static int idx = 0;
@@ -306,7 +306,7 @@ namespace DUIapp
         {
             if (Directory.Exists(folder))
             {
-                using (FileStream fs = new FileStream(Path.Combine(folder, uncommonFileName), FileMode.Create, FileAccess.Write))
+                using (FileStream fs = new FileStream(Path.Combine(folder, indexFileName), FileMode.Create, FileAccess.Write))
                 {
                     using (MemoryStream ms = new MemoryStream())
                     {
@@ -425,7 +425,7 @@ namespace DUIapp
                 // gaps that the navigation code steps over.
                 idx = 0;  ordinalFiles.Clear();  digestFiles.Clear();  sortedFiles.Clear();
             }
-            string index = Path.Combine(dlFolder, uncommonFileName);
+            string index = Path.Combine(dlFolder, indexFileName);
             MemoryStream ms = new MemoryStream();
             if (File.Exists(index))
             {
