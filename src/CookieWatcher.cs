@@ -76,7 +76,6 @@ namespace DUIapp
 		{
 			// Short delay so the writer can finish the file before it is read.
 			Thread.Sleep(100);
-			string uri = "Image";
 			string fqfn = cookiesDir + Path.DirectorySeparatorChar + e.Name;
 			try
 			{
@@ -89,8 +88,7 @@ namespace DUIapp
 					// Address runs to the next newline; with none, len is -1 and Substring throws,
 					// which is swallowed below.
 					int len = txt.Substring(start).IndexOf("\n");
-					uri = txt.Substring(start, len);
-					quri.Enqueue(uri);
+					quri.Enqueue(txt.Substring(start, len));
 					qHandle.Set();
 				}
 			}

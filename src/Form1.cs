@@ -132,8 +132,8 @@ namespace DUIapp
             lock (dirtyFlag) { dirtyFlag[folder] = true; }
             // The ordinal is found before the entry is removed so that a nearby ordinal can be
             // shown in its place.
-            int ordinal = sortedFiles[fi.ToLower()].Item1;
             Tuple<int, byte[]> pair = sortedFiles[fi.ToLower()];
+            int ordinal = pair.Item1;
             ordinalFiles.Remove(pair.Item1);
             digestFiles.Remove(pair.Item2);
             sortedFiles.Remove(fi.ToLower());
@@ -528,8 +528,7 @@ namespace DUIapp
             }
             else {
                 textBox1.Text = MyPictures;
-                // The assignment sets the box and also passes the same folder path.
-                CreateJSandExt(textBox1.Text = MyPictures);
+                CreateJSandExt(textBox1.Text);
             }
             // Set only after the boxes have been filled, so their TextChanged events during
             // loading do not write back to the registry.

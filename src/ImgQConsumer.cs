@@ -252,9 +252,9 @@ namespace DUIapp
 			}
 		} /* MyThreadWork */
 
-		internal void Start(object formInstance)
+		internal void Start(Form1 formInstance)
 		{
-			uiForm = (Form1)formInstance;
+			uiForm = formInstance;
 			myThread = new Thread (MyThreadWork);
 			// STA apartment because WPF imaging objects are created on this thread.
 			myThread.SetApartmentState(ApartmentState.STA);
